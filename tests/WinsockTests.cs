@@ -1,0 +1,62 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using Winsock_Control;
+using Xunit;
+
+namespace Winsock_Tester.Tests
+{
+	public class WinsockTests
+	{
+		string errorMethod;
+
+		Winsock Watched(int remotePort)
+		{
+			Winsock winsock = new Winsock(0);
+			winsock.RemoteIP = "127.0.0.1";
+			winsock.RemotePort = remotePort;
+			winsock.HandleError += (sender, Description, Method, myEx) => errorMethod = Method;
+			return winsock;
+		}
+
+		static void WaitFor(Func<bool> condition)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while(!condition() && watch.ElapsedMilliseconds < 5000)
+			{
+				Thread.Sleep(10);
+			}
+			Assert.True(condition());
+		}
+
+		[Fact]
+		public void RefusedConnectGivesError()
+		{
+			Winsock client = Watched(903);//Nothing listens there
+			client.Connect();
+			WaitFor(() => errorMethod == "Connect");
+			Assert.Equal(WinsockStates.Error, client.GetState);
+		}
+
+		[Fact]
+		public void ListenOnPortInUseGivesError()
+		{
+			Winsock first = Watched(0);
+			first.LocalPort = 904;
+			first.Listen();
+			Winsock second = Watched(0);
+			second.LocalPort = 904;
+			second.Listen();
+			Assert.Equal("Listen", errorMethod);
+			Assert.Equal(WinsockStates.Error, second.GetState);
+			Assert.Equal(WinsockStates.Listening, first.GetState);
+
+			//A deliberate Close ends the pending accept quietly
+			errorMethod = null;
+			first.Close();
+			Thread.Sleep(200);
+			Assert.Null(errorMethod);
+			Assert.Equal(WinsockStates.Closed, first.GetState);
+		}
+	}
+}
