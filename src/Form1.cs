@@ -287,6 +287,7 @@ namespace Winsock_Tester
 			this.Name = "Form1";
 			this.Text = "Multi Port Client/Server";
 			this.Load += new System.EventHandler(this.rbtnServer_CheckedChanged);
+			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
 			((System.ComponentModel.ISupportInitialize)(this.updownPortNumber)).EndInit();
 			this.ResumeLayout(false);
 			this.PerformLayout();

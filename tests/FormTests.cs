@@ -82,5 +82,24 @@ namespace Winsock_Tester.Tests
 			next.Close();
 			server.Close();
 		}
+
+		[Fact]
+		public void ClosingTheWindowClosesItsSockets()
+		{
+			Form1 server = Server(905);
+			Form1 client = Client(905);
+			WaitFor(() => server.lblState.Text == "Connected");
+			server.Close();
+			WaitFor(() => client.lblState.Text == "Closed");
+
+			//The port is free for a new window at once, and closing a connected client ends its link
+			Form1 again = Server(905);
+			Form1 second = Client(905);
+			WaitFor(() => again.lblState.Text == "Connected");
+			second.Close();
+			WaitFor(() => again.lblState.Text == "Listening");
+			again.Close();
+			client.Close();
+		}
 	}
 }
