@@ -13,7 +13,7 @@ namespace Winsock_Tester.Tests
 	public class FormTests
 	{
 		//Pump the form's messages until the condition holds, as the running program would
-		static void WaitFor(Func<bool> condition)
+		internal static void WaitFor(Func<bool> condition)
 		{
 			Stopwatch watch = Stopwatch.StartNew();
 			while(!condition() && watch.ElapsedMilliseconds < 5000)

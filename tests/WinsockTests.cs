@@ -1,5 +1,3 @@
-using System;
-using System.Diagnostics;
 using System.Threading;
 using Winsock_Control;
 using Xunit;
@@ -19,22 +17,12 @@ namespace Winsock_Tester.Tests
 			return winsock;
 		}
 
-		static void WaitFor(Func<bool> condition)
-		{
-			Stopwatch watch = Stopwatch.StartNew();
-			while(!condition() && watch.ElapsedMilliseconds < 5000)
-			{
-				Thread.Sleep(10);
-			}
-			Assert.True(condition());
-		}
-
 		[Fact]
 		public void RefusedConnectGivesError()
 		{
 			Winsock client = Watched(903);//Nothing listens there
 			client.Connect();
-			WaitFor(() => errorMethod == "Connect");
+			FormTests.WaitFor(() => errorMethod == "Connect");
 			Assert.Equal(WinsockStates.Error, client.GetState);
 		}
 
