@@ -444,9 +444,9 @@ namespace Winsock_Tester
     
 		/// <summary>
 		/// Both the client and the accepted server socket share this handler, and sender tells
-		/// which one holds the data. The text passes through the shared ReceiveString field before
-		/// the display thread reads it. Two arrivals close together can overwrite it before the
-		/// first is shown.
+		/// which one holds the data. The text passes through the shared ReceiveString field to the
+		/// display thread, and each arrival waits until its text is shown, so the next one cannot
+		/// overwrite it first.
 		/// </summary>
 		private void winsock_DataArrival(Winsock_Control.Winsock sender, int BytesTotal)
 		{
@@ -468,6 +468,7 @@ namespace Winsock_Tester
 			//This invokes the SafeThread in an effort to update the textbox from another thread
 			DisplayDataThread = new Thread(new ThreadStart(SafeThread));
 			DisplayDataThread.Start();
+			DisplayDataThread.Join();//Wait until the text is shown, before the next arrival sets ReceiveString
 		}
     
 		private void SafeThread()//Subroutine that runs the thread safe part

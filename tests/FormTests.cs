@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using Winsock_Control;
@@ -69,6 +70,12 @@ namespace Winsock_Tester.Tests
 			server.txtSend.Text = "Hello client";
 			server.btnSend.PerformClick();
 			WaitFor(() => client.txtReceive.Text.Contains("Hello client"));
+
+			//A long text arrives in many reads close together, and each is shown once, in order
+			string sent = string.Join(";", Enumerable.Range(0, 20000));
+			client.txtSend.Text = sent;
+			client.btnSend.PerformClick();
+			WaitFor(() => server.txtReceive.Text.Replace("\r\n", "") == "Hello server" + sent);
 
 			//The server sees its peer close the link and falls back to listening
 			client.btnConnect.PerformClick();
