@@ -213,7 +213,7 @@ namespace Winsock_Tester
 			this.winsockListener.LocalPort = 80;
 			this.winsockListener.RemoteIP = "127.0.0.1";
 			this.winsockListener.RemotePort = 0;
-			this.winsockListener.ConnectionRequest += new Winsock_Control.Winsock.ConnectionRequestEventHandler(this.Winsock1_ConnectionRequest);
+			this.winsockListener.ConnectionRequest += new Winsock_Control.Winsock.ConnectionRequestEventHandler(this.winsockListener_ConnectionRequest);
 			this.winsockListener.StateChanged += new Winsock_Control.Winsock.StateChangedEventHandler(this.winsockListener_StateChanged);
 			this.winsockListener.HandleError += new Winsock_Control.Winsock.HandleErrorEventHandler(this.winsockListener_HandleError);
 			// 
@@ -339,7 +339,7 @@ namespace Winsock_Tester
 		/// The listener only hands the request to winsockServer. The listener keeps its own state,
 		/// so the server mode copes with one accepted connection at a time through winsockServer.
 		/// </summary>
-		private void Winsock1_ConnectionRequest(Winsock_Control.Winsock sender, System.Net.Sockets.Socket requestID)
+		private void winsockListener_ConnectionRequest(Winsock_Control.Winsock sender, System.Net.Sockets.Socket requestID)
 		{
 			winsockServer.Accept(requestID);//Accept any connection requests
 		}
