@@ -371,8 +371,7 @@ namespace Winsock_Tester
 					}
 					catch (Exception)//If ip address is invalid message
 					{
-						string Message = "Please enter a valid IP Address.";
-						MessageBox.Show(Message,"Bad IP Address",MessageBoxButtons.OK,MessageBoxIcon.Exclamation);
+						MessageBox.Show("Please enter a valid IP Address.","Bad IP Address",MessageBoxButtons.OK,MessageBoxIcon.Exclamation);
 						return;
 					}
 					winsockClient.RemoteIP = txtIpAddress.Text;//Set Remote Ip
